@@ -19,10 +19,11 @@ namespace ConsoleApplication1
             }
 
             // Two single-byte writes are made in this order, 0x0F to port 0x84 and then 0x00 to
-            // port 0x85.
-            io.SetPortByte(0x84, 0x0F);
-            io.SetPortByte(0x85, 0x00);
-            Console.WriteLine("Completed!");
+            // port 0x85; Completed! is printed only when both succeed.
+            bool written = io.SetPortByte(0x84, 0x0F);
+            written = io.SetPortByte(0x85, 0x00) && written;
+            if (written)
+                Console.WriteLine("Completed!");
 
             // Cleanup.  Must call this before exiting.
             io.CloseWinIO();

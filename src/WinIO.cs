@@ -126,12 +126,13 @@ namespace ConsoleApplication1 {
         ///</summary>
         ///<param name="PortAddr">The port number to be written.</param>
         ///<param name="PortVal">The byte value must be sent.</param>
+        ///<returns> True on success, false otherwise.</returns>
         //*****************************************************************************
-        public void SetPortByte(UInt16 PortAddr, byte PortVal)
+        public bool SetPortByte(UInt16 PortAddr, byte PortVal)
         {
             const ushort size_of_uint8 = 1;
             // The export is looked up again on every write; if it is missing, the write is skipped
-            // without any message.
+            // without any message and false is returned.
             var tmpVar = GetProcAddress(hMod, "SetPortVal");
             if (tmpVar != IntPtr.Zero)
             {
@@ -141,8 +142,11 @@ namespace ConsoleApplication1 {
                 if (set_port_val(PortAddr, PortVal, size_of_uint8) == false)
                 {
                     Console.WriteLine("Error returned from SetPortVal");
+                    return false;
                 }
+                return true;
             }
+            return false;
         }
     }
 }
