@@ -51,12 +51,12 @@ namespace ConsoleApplication1 {
                 Console.WriteLine("Can't find WinIo dll.\nMake sure the WinIo library files are located in the same directory as your executable file.");
                 return false;
             }
-            var tmpVar = GetProcAddress(hMod, "InitializeWinIo");
+            var procAddress = GetProcAddress(hMod, "InitializeWinIo");
             // If InitializeWinIo is not exported, nothing is called and the method still returns
             // true.
-            if (tmpVar != IntPtr.Zero)
+            if (procAddress != IntPtr.Zero)
             {
-                var init = (InitializeWinIoType) Marshal.GetDelegateForFunctionPointer(tmpVar, typeof(InitializeWinIoType));
+                var init = (InitializeWinIoType) Marshal.GetDelegateForFunctionPointer(procAddress, typeof(InitializeWinIoType));
                 bool bResult = init();
                 if (!bResult)
                 {
@@ -79,10 +79,10 @@ namespace ConsoleApplication1 {
         {
             // Shutdown and unloading both happen only when the export is found; otherwise the
             // library stays loaded.
-            var tmpVar = GetProcAddress(hMod, "ShutdownWinIo");
-            if (tmpVar != IntPtr.Zero)
+            var procAddress = GetProcAddress(hMod, "ShutdownWinIo");
+            if (procAddress != IntPtr.Zero)
             {
-                var shutdown = (ShutdownWinIoType) Marshal.GetDelegateForFunctionPointer(tmpVar, typeof(ShutdownWinIoType));
+                var shutdown = (ShutdownWinIoType) Marshal.GetDelegateForFunctionPointer(procAddress, typeof(ShutdownWinIoType));
                 shutdown();
                 FreeLibrary(hMod);
             }
@@ -100,10 +100,10 @@ namespace ConsoleApplication1 {
             uint raw_result = 0;
             // The Size argument is a byte count, so 1 asks for a single byte.
             const ushort size_of_uint8 = 1;
-            var tmpVar = GetProcAddress(hMod, "GetPortVal");
-            if (tmpVar != IntPtr.Zero)
+            var procAddress = GetProcAddress(hMod, "GetPortVal");
+            if (procAddress != IntPtr.Zero)
             {
-                var get_port_val = (GetPortValType) Marshal.GetDelegateForFunctionPointer(tmpVar, typeof(GetPortValType));
+                var get_port_val = (GetPortValType) Marshal.GetDelegateForFunctionPointer(procAddress, typeof(GetPortValType));
                 unsafe
                 {
                     // A failed read returns 0, which cannot be told apart from a port that
@@ -133,10 +133,10 @@ namespace ConsoleApplication1 {
             const ushort size_of_uint8 = 1;
             // The export is looked up again on every write; if it is missing, the write is skipped
             // without any message and false is returned.
-            var tmpVar = GetProcAddress(hMod, "SetPortVal");
-            if (tmpVar != IntPtr.Zero)
+            var procAddress = GetProcAddress(hMod, "SetPortVal");
+            if (procAddress != IntPtr.Zero)
             {
-                var set_port_val = (SetPortValType) Marshal.GetDelegateForFunctionPointer(tmpVar, typeof(SetPortValType));
+                var set_port_val = (SetPortValType) Marshal.GetDelegateForFunctionPointer(procAddress, typeof(SetPortValType));
                 // The byte is widened to UInt32 to match the native signature, and Size 1 keeps
                 // the write to a single byte.
                 if (set_port_val(PortAddr, PortVal, size_of_uint8) == false)
